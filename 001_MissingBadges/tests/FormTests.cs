@@ -100,7 +100,7 @@ namespace MissingBadges.Tests
             var form = Show("ann");
             var links = new List<string>();
             form.GameBadgeLink += (sender, e) => links.Add(e.Url);
-            var tree = (TreeView)form.Controls.Find("treeView1", true)[0];
+            var tree = Tree(form);
             TreeNode root = tree.Nodes["root"];
             TreeNode game = root.Nodes["easy"].Nodes[1];
 
@@ -146,10 +146,14 @@ namespace MissingBadges.Tests
             return form;
         }
 
+        private static TreeView Tree(MissingBadges form)
+        {
+            return (TreeView)form.Controls.Find("treeView1", true)[0];
+        }
+
         private static string[] Games(MissingBadges form, string group)
         {
-            var tree = (TreeView)form.Controls.Find("treeView1", true)[0];
-            return tree.Nodes["root"].Nodes[group].Nodes.Cast<TreeNode>().Select(node => node.Text).ToArray();
+            return Tree(form).Nodes["root"].Nodes[group].Nodes.Cast<TreeNode>().Select(node => node.Text).ToArray();
         }
 
         private static void DoubleClick(TreeView tree, TreeNode node)

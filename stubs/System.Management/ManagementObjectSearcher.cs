@@ -54,7 +54,7 @@ namespace System.Management
                 string[] fields = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ');
                 if (uint.Parse(fields[1]) == parentId)
                 {
-                    found.Add(new ManagementObject(processId, parentId));
+                    found.Add(new ManagementObject(processId));
                 }
             }
 
@@ -81,12 +81,11 @@ namespace System.Management
     {
         private readonly Dictionary<string, object> properties;
 
-        internal ManagementObject(uint processId, uint parentProcessId)
+        internal ManagementObject(uint processId)
         {
             properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
             {
-                { "ProcessID", processId },
-                { "ParentProcessID", parentProcessId }
+                { "ProcessID", processId }
             };
         }
 

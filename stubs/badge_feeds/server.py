@@ -23,11 +23,12 @@ class FeedHandler(BaseHTTPRequestHandler):
             data = json.load(f)
         path = urlsplit(self.path).path
         player = re.fullmatch(r"/accounts/([^/]+)/badges\.json", path)
+        name = unquote(player.group(1)) if player else None
         if path == "/badges.json":
             self.send_json(data["badges"])
-        elif player and unquote(player.group(1)) in data["players"]:
+        elif name in data["players"]:
             created = datetime.fromtimestamp(os.path.getmtime(self.server.data_file), timezone.utc).isoformat()
-            self.send_json([{"badge_id": n, "created_at": created} for n in data["players"][unquote(player.group(1))]])
+            self.send_json([{"badge_id": n, "created_at": created} for n in data["players"][name]])
         else:
             self.send_error(404)
 
