@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using MissingBadges.Properties;
@@ -20,6 +21,9 @@ namespace MissingBadges
         private TableLayoutPanel tableLayoutPanel1;
         private Label lbl_status;
         private string username = string.Empty;
+        // Matches a JSON string whole or the null literal, so that only the literal becomes 0
+        // and titles and links keep their text.
+        private static readonly Regex NullLiteral = new Regex(@"""(?:[^""\\]|\\.)*""|null");
 
         public MissingBadges()
         {
@@ -69,7 +73,7 @@ namespace MissingBadges
                 string.IsNullOrEmpty(Settings.Default.BadgeListFull))
             {
                 BadgeLoader.getList(Resources.Resources.URI_allbadges, out baddgelistTxt);
-                baddgelistTxt = baddgelistTxt.Replace("null", "0");
+                baddgelistTxt = NullLiteral.Replace(baddgelistTxt, m => m.Value == "null" ? "0" : m.Value);
                 // The feed is a bare JSON array. Wrapping it as {"badges": [...]} lets it
                 // deserialize into badgeJson's badges member.
                 baddgelistTxt = "{\"badges\":" + baddgelistTxt + "}";
@@ -98,7 +102,7 @@ namespace MissingBadges
 
             // User badges are never cached and are fetched on every load.
             BadgeLoader.getList(Resources.Resources.URI_userbadges.Replace("@USERNAME", username), out baddgelistTxt);
-            baddgelistTxt = baddgelistTxt.Replace("null", "0");
+            baddgelistTxt = NullLiteral.Replace(baddgelistTxt, m => m.Value == "null" ? "0" : m.Value);
             baddgelistTxt = "{\"badges\":" + baddgelistTxt + "}";
             var jsSerializerUser = new JavaScriptSerializer();
             badgeuser = jsSerializerUser.Deserialize<badgeJson>(baddgelistTxt);
