@@ -1,7 +1,7 @@
 // Stand-in for WMI (System.Management) on machines that have none, such as Linux. It holds only
 // what ProcessExtensions.GetChildProcesses calls, and answers the one query it sends
 // ("Select * From Win32_Process Where ParentProcessID=<pid>") from the parent-PID field of
-// /proc/<pid>/stat.
+// /proc/<pid>/stat. Its objects hold nothing to release, so Dispose does nothing.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string query;
 
@@ -60,9 +60,13 @@ namespace System.Management
 
             return new ManagementObjectCollection(found);
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> objects;
 
@@ -75,9 +79,13 @@ namespace System.Management
         {
             return objects.GetEnumerator();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly Dictionary<string, object> properties;
 
@@ -92,6 +100,10 @@ namespace System.Management
         public object this[string propertyName]
         {
             get { return properties[propertyName]; }
+        }
+
+        public void Dispose()
+        {
         }
     }
 }
