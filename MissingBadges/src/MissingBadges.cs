@@ -66,22 +66,22 @@ namespace MissingBadges
         {
             setStatus(Resources.Resources.status_loadingbadges);
             Cursor.Current = Cursors.WaitCursor;
-            var baddgelistTxt = string.Empty;
+            var badgeListTxt = string.Empty;
             // BadgeFetchDate holds the cache expiry, not the fetch time. Its far-past default and
             // an empty cache both force a download.
             if (Settings.Default.BadgeFetchDate < DateTime.Now ||
                 string.IsNullOrEmpty(Settings.Default.BadgeListFull))
             {
-                BadgeLoader.getList(Resources.Resources.URI_allbadges, out baddgelistTxt);
-                baddgelistTxt = NullLiteral.Replace(baddgelistTxt, m => m.Value == "null" ? "0" : m.Value);
+                BadgeLoader.getList(Resources.Resources.URI_allbadges, out badgeListTxt);
+                badgeListTxt = NullLiteral.Replace(badgeListTxt, m => m.Value == "null" ? "0" : m.Value);
                 // The feed is a bare JSON array. Wrapping it as {"badges": [...]} lets it
                 // deserialize into badgeJson's badges member.
-                baddgelistTxt = "{\"badges\":" + baddgelistTxt + "}";
+                badgeListTxt = "{\"badges\":" + badgeListTxt + "}";
                 try
                 {
                     // The cached text is already wrapped and null-replaced, so the cached branch
                     // can deserialize it as it is.
-                    Settings.Default.BadgeListFull = baddgelistTxt;
+                    Settings.Default.BadgeListFull = badgeListTxt;
                     Settings.Default.BadgeFetchDate = DateTime.Now.AddDays(7);
                     Settings.Default.Save();
                 }
@@ -94,18 +94,18 @@ namespace MissingBadges
             }
             else
             {
-                baddgelistTxt = Settings.Default.BadgeListFull;
+                badgeListTxt = Settings.Default.BadgeListFull;
             }
 
             var jsSerializerAll = new JavaScriptSerializer();
-            badgesall = jsSerializerAll.Deserialize<badgeJson>(baddgelistTxt);
+            badgesall = jsSerializerAll.Deserialize<badgeJson>(badgeListTxt);
 
             // User badges are never cached and are fetched on every load.
-            BadgeLoader.getList(Resources.Resources.URI_userbadges.Replace("@USERNAME", username), out baddgelistTxt);
-            baddgelistTxt = NullLiteral.Replace(baddgelistTxt, m => m.Value == "null" ? "0" : m.Value);
-            baddgelistTxt = "{\"badges\":" + baddgelistTxt + "}";
+            BadgeLoader.getList(Resources.Resources.URI_userbadges.Replace("@USERNAME", username), out badgeListTxt);
+            badgeListTxt = NullLiteral.Replace(badgeListTxt, m => m.Value == "null" ? "0" : m.Value);
+            badgeListTxt = "{\"badges\":" + badgeListTxt + "}";
             var jsSerializerUser = new JavaScriptSerializer();
-            badgeuser = jsSerializerUser.Deserialize<badgeJson>(baddgelistTxt);
+            badgeuser = jsSerializerUser.Deserialize<badgeJson>(badgeListTxt);
 
             setStatus(Resources.Resources.status_parsingMissingBadges);
             treeView1.BeginUpdate();
@@ -153,17 +153,16 @@ namespace MissingBadges
             // The lookup goes by title, so when several badges share a game title the first one in
             // the full list supplies the link.
             var selectedbadge =
-                badgesall.badges.Cast<badge>().Where(b => b.games[0].title.Equals(selectedNode.Text)).FirstOrDefault();
+                badgesall.badges.Where(b => b.games[0].title.Equals(selectedNode.Text)).FirstOrDefault();
             SelectGame(selectedbadge.games[0].url);
-            selectedNode.BackColor = System.Drawing.Color.LightGray;
+            selectedNode.BackColor = Color.LightGray;
         }
 
         private void SelectGame(string url)
         {
             if (GameBadgeLink == null)
                 return;
-            var e = new BadgeEventArgs(url);
-            GameBadgeLink(this, e);
+            GameBadgeLink(this, new BadgeEventArgs(url));
         }
 
         protected override void Dispose(bool disposing)
@@ -222,7 +221,7 @@ namespace MissingBadges
             tableLayoutPanel1.TabIndex = 1;
 
             lbl_status.AutoSize = true;
-            lbl_status.BackColor = System.Drawing.Color.White;
+            lbl_status.BackColor = Color.White;
             lbl_status.BorderStyle = BorderStyle.Fixed3D;
             tableLayoutPanel1.SetColumnSpan(lbl_status, 2);
             lbl_status.Dock = DockStyle.Fill;
