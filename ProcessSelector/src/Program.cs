@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
@@ -118,7 +117,7 @@ namespace ProcessSelector
                 foreach (Process p in processes)
                 {
                     // ProcessName has no ".exe" extension, so the name is compared without it.
-                    var childProcesses = ((IEnumerable<Process>)p.GetChildProcesses()).Where(pp => pp.ProcessName.Equals("plugin-container"));
+                    var childProcesses = p.GetChildProcesses().Where(pp => pp.ProcessName.Equals("plugin-container"));
                     foreach (Process child in childProcesses)
                     {
                         var moduleName = child.Modules.Cast<ProcessModule>().Where(j => j.FileName.Contains("webplayer_win")).Select(j => j.FileName).FirstOrDefault();
@@ -182,8 +181,8 @@ namespace ProcessSelector
                     // First() throws if any of these levels is empty, which Main turns into -1.
                     // Only the last level yields 0.
                     var childProcesses = p.GetChildProcesses().Where(pp => pp.ProcessName.Equals("plugin-container")).First().GetChildProcesses();
-                    var childProcess = childProcesses.Where(pp => pp.ProcessName.Contains("Flash")).First().GetChildProcesses();
-                    var pid = childProcess.Where(pp => pp.ProcessName.Contains("Flash")).Select(pp => pp.Id).FirstOrDefault();
+                    var flashChildProcesses = childProcesses.Where(pp => pp.ProcessName.Contains("Flash")).First().GetChildProcesses();
+                    var pid = flashChildProcesses.Where(pp => pp.ProcessName.Contains("Flash")).Select(pp => pp.Id).FirstOrDefault();
 
                     return pid;
                 }

@@ -49,7 +49,7 @@ namespace ProcessSelector
 
         #endregion
 
-        #region  MyRegion
+        #region Browser List
 
         public enum BROWSER_LIST
         {
